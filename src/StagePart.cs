@@ -22,6 +22,7 @@ using JALRAVIO.Plugs;
 using log4net;
 using JALRAVIO.Parts;
 using JALRAVIO.Authorization;
+using UserPrivilege = JALRAVIO.Core.UserPrivilege;
 
 namespace JALRAVIO.AOIStagePart
 {
@@ -106,8 +107,8 @@ namespace JALRAVIO.AOIStagePart
                 items.Add(cellDetection.Items.Where(a => a.Name.Replace("通道平均", "") == "G值").FirstOrDefault());
                 items.Add(cellDetection.Items.Where(a => a.Name.Replace("通道平均", "") == "B值").FirstOrDefault());
 
-                // i moves forward only for items that were found. If a channel is missing, the
-                // later channels shift down one slot, e.g. with no S, V goes into Means[1].
+                // i moves forward for every channel, so each keeps its own slot when another is
+                // missing.
                 int i = 0;
                 foreach (CellDetectionItem item in items)
                 {
@@ -116,8 +117,8 @@ namespace JALRAVIO.AOIStagePart
                     if (item != null && Means[0].Length < 500 && i < Means.Length)
                     {
                         Means[i].Append(Convert.ToDouble(((HTuple)item.Value).D));
-                        i++;
                     }
+                    i++;
                 }
                 SaveMeanFile();
             }
@@ -1064,10 +1065,10 @@ namespace JALRAVIO.AOIStagePart
 
         public void Action_Completed(Cell cell)
         {
-            // A null cell is logged, but the next line still dereferences it.
             if (cell == null)
             {
                 ShowAndLog("[流程]算法执行失败");
+                return;
             }
             ShowAndLog(string.Format("[流程]{0}算法执行完成,队列中剩余{1}", cell.ID, waitVisionList.Count));
         }
@@ -1356,7 +1357,7 @@ namespace JALRAVIO.AOIStagePart
                 {
                     // A HALCON assembly version mismatch in the inner exception is reported as a
                     // recipe/software mismatch.
-                    if (ex.InnerException.ToString().Contains("halcondotnet, Version="))
+                    if (ex.InnerException != null && ex.InnerException.ToString().Contains("halcondotnet, Version="))
                     {
                         throw new Exception("配方加载失败,配方版本与当前软件不配套，需要H20版配方");
                     }

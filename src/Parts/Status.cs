@@ -1,0 +1,10 @@
+namespace JALRAVIO.Parts
+{
+    /// <summary>
+    /// State of a device.
+    /// </summary>
+    public enum Status
+    {
+        空闲中
+    }
+}
