@@ -1,0 +1,180 @@
+using JALRAVIO.Cameras;
+using JALRAVIO.Core;
+using JALRAVIO.Entity;
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace JALRAVIO.AOIStagePart.Tests
+{
+    [Collection("station")]
+    public class StartAndRunTests
+    {
+        private readonly Station S;
+
+        public StartAndRunTests(Station station)
+        {
+            S = station;
+            S.Reset();
+        }
+
+        private static string Construct()
+        {
+            try
+            {
+                new StagePart();
+                return null;
+            }
+            catch (Exception ex)
+            {
+                return ex.Message;
+            }
+        }
+
+        [Fact]
+        public void J1_StartEndsAtTheLicenceOrSaysWhyTheRecipeDidNotLoad()
+        {
+            Config.XMLConfig.CurrentRecipe = "";
+            Assert.Equal("当前未设置当前配方,请设置配方", Construct());
+            Config.XMLConfig.CurrentRecipe = "NoSuchRecipe";
+            Assert.StartsWith("配方加载失败,", Construct());
+            Config.XMLConfig.CurrentRecipe = Station.Recipe;
+            Assert.Equal("当前配方非法,请联系管理员", Construct());
+
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                Assert.Equal(1, typeof(StagePart).Assembly.EntryPoint.Invoke(null, null));
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Assert.Equal("当前配方非法,请联系管理员", output.ToString().Trim());
+        }
+
+        [Fact]
+        public void J2_StartAndStopSendTheStateAndASoftStopNeedsItsSwitches()
+        {
+            int mark = S.Cpp.Signals.Length;
+            S.Part.Star();
+            S.Part.OutAlarm();
+            S.Part.OutErr();
+            S.Part.Stop();
+            Config.XMLConfig.WarnConfig.IsUse = true;
+            S.Part.StopCpp();
+            S.Part.StarCpp();
+            Config.XMLConfig.WarnConfig.IsSoftStop = true;
+            S.Part.StopCpp();
+
+            Assert.Equal(new[] { "State:1", "Alarm", "Err", "State:2", "Star", "Stop" }, S.SignalsSince(mark));
+            Assert.False(S.Part.isRun);
+        }
+
+        [Fact]
+        public void J3_OfflineRunFeedsCellsUntilStopped()
+        {
+            S.CameraShows();
+            S.Setting.IsSimulated = true;
+            S.Setting.IsAutoContinue = true;
+            S.Setting.WaitTime = 100;
+            int mark = S.Cpp.Signals.Length;
+            int firstId = S.Get<int>("cellId");
+
+            S.Part.Star();
+            Station.WaitFor(() => S.SignalsSince(mark).Count(a => a.StartsWith("Data:")) >= 3);
+            S.Part.Stop();
+            System.Threading.Thread.Sleep(400);
+            int[] ids = S.SignalsSince(mark).Where(a => a.StartsWith("Data:")).Select(a => int.Parse(a.Substring(5).Split(',')[0])).ToArray();
+            Station.WaitDone(ids.Last().ToString());
+
+            Assert.Equal(firstId, ids[0]);
+            Assert.Equal(ids.OrderBy(a => a), ids);
+            Assert.DoesNotContain("State:1", S.SignalsSince(mark));
+            System.Threading.Thread.Sleep(300);
+            Assert.Equal(ids.Length, S.SignalsSince(mark).Count(a => a.StartsWith("Data:")));
+        }
+
+        [Fact]
+        public void J4_TriggeredCellIsTakenInspectedGradedAndReported()
+        {
+            S.CameraShows(spot: true);
+            Station.MakeImage(Station.Root + "Images/cell2.png");
+            int images = 0;
+            Cell result = null;
+            StagePart.ImageChangeEventHandle onImage = (image, width, height) => { if (width == 64) images++; };
+            StagePart.ResultChangeEventHandle onResult = cell => result = cell;
+            S.Part.ImageChange += onImage;
+            S.Part.ResultChange += onResult;
+            try
+            {
+                int mark = S.Cpp.Signals.Length;
+                S.Part.Star();
+                S.Cpp.Trigger(new Cell { ID = "J4" });
+                Station.WaitDone("J4");
+                string counterId = S.Get<int>("cellId").ToString();
+                S.Cpp.Trigger();
+                Station.WaitDone(counterId);
+                S.Part.Stop();
+                S.Cpp.Trigger(new Cell { ID = "J4late" });
+
+                // The spot grades the first cell as the last quality (Other, 9), the next picture
+                // is clean (A, 1); V ≈ 163 is colour 浅 (2).
+                Assert.Equal(new[] { "State:1", "TOK", "Data:J4,9,2", "TOK", "Data:" + counterId + ",1,2", "State:2" }, S.SignalsSince(mark));
+                Assert.Equal(counterId, result.ID);
+                Assert.Equal("A", result.QualityName);
+                Station.WaitFor(() => images == 2);
+                Assert.Contains("[信息]接收到TRGJ4late信号，但是程序未运行", Config.Messages.GetMessages());
+            }
+            finally
+            {
+                S.Part.ImageChange -= onImage;
+                S.Part.ResultChange -= onResult;
+            }
+        }
+
+        [Fact]
+        public void J5_PushedFrameGoesStraightToVisionWhileRunning()
+        {
+            S.CameraShows(spot: true);
+            int mark = S.Cpp.Signals.Length;
+            S.Part.Star();
+            CameraControl.Instance.PushFrame(new Cell { ID = "J5" });
+            Station.WaitDone("J5");
+            S.Part.Stop();
+            CameraControl.Instance.PushFrame(new Cell { ID = "J5late" });
+            System.Threading.Thread.Sleep(300);
+
+            Assert.Equal(new[] { "State:1", "Data:J5,9,2", "State:2" }, S.SignalsSince(mark));
+        }
+
+        [Fact]
+        public void J13_BrokenCellIsMarkedBurstStopsProductionAndIsSavedApart()
+        {
+            Config.XMLConfig.ReicpeExtendConfigs = new ReicpeExtendConfigs { UseBurstBoard = true };
+            S.CameraShows(whiteRow: true);
+            int mark = S.Cpp.Signals.Length;
+            S.Part.Star();
+            S.Cpp.Trigger(new Cell { ID = "J13" });
+            Station.WaitDone("J13");
+
+            Assert.Equal(new[] { "State:1", "TOK", "Err", "State:2", "Data:J13,3,1" }, S.SignalsSince(mark));
+            Assert.False(S.Part.isRun);
+            Assert.Contains("[MsgBox][Stop][警报]检测到爆板", Config.Messages.GetMessages());
+            Assert.True(File.Exists(S.ShiftFolder() + "BurstBoard//Image/J13.hobj"));
+        }
+
+        [Fact]
+        public void BurstCheckLeavesAnUnbrokenCellToVision()
+        {
+            Config.XMLConfig.ReicpeExtendConfigs = new ReicpeExtendConfigs { UseBurstBoard = true };
+            Cell cell = S.Inspect(Station.CellOf("whole", Station.MakeImage(Station.Root + "out/whole.png", spot: true)));
+
+            Assert.False(cell.IsBurstBoard);
+            Assert.Equal("黑斑", cell.DefectType);
+        }
+    }
+}
