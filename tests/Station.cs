@@ -43,7 +43,7 @@ namespace JALRAVIO.AOIStagePart.Tests
     /// </summary>
     public class Station
     {
-        public static readonly string Root = AppDomain.CurrentDomain.BaseDirectory;
+        public static readonly string Root = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') + "/";
         public const string Recipe = "TestRecipe";
         const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 

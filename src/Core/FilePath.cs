@@ -1,5 +1,6 @@
 using JALRAVIO.EditVison.Core;
 using System;
+using System.IO;
 
 namespace JALRAVIO.Core
 {
@@ -8,7 +9,7 @@ namespace JALRAVIO.Core
     /// </summary>
     public static class FilePath
     {
-        private static readonly string RecipeFolder = AppDomain.CurrentDomain.BaseDirectory + "Recipe/";
+        private static readonly string RecipeFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Recipe") + "/";
 
         /// <summary>
         /// The recipe file; a recipe loads only when it exists.

@@ -10,7 +10,7 @@ namespace JALRAVIO.Core
     /// </summary>
     public static class LoadConfigFile
     {
-        internal static readonly string ConfigFolder = AppDomain.CurrentDomain.BaseDirectory + "Config/";
+        internal static readonly string ConfigFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config") + "/";
         private static readonly string DataSetFile = ConfigFolder + "DataSet.dat";
 
         /// <summary>

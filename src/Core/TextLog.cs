@@ -4,6 +4,7 @@ using log4net.Core;
 using log4net.Layout;
 using log4net.Repository.Hierarchy;
 using System;
+using System.IO;
 
 namespace JALRAVIO.Core
 {
@@ -44,7 +45,7 @@ namespace JALRAVIO.Core
                     PatternLayout layout = new PatternLayout("%date [%thread] %-5level %message%newline");
                     RollingFileAppender appender = new RollingFileAppender
                     {
-                        File = AppDomain.CurrentDomain.BaseDirectory + "Log/" + setting.Folder + "/" + setting.FileName,
+                        File = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log", setting.Folder, setting.FileName),
                         AppendToFile = true,
                         RollingStyle = RollingFileAppender.RollingMode.Size,
                         MaxFileSize = setting.MaxFileSize,

@@ -20,7 +20,7 @@ namespace JALRAVIO.Plugs
     {
         public PlugHelp()
         {
-            string folder = AppDomain.CurrentDomain.BaseDirectory + "Plugs";
+            string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Plugs");
             if (!Directory.Exists(folder))
             {
                 return;

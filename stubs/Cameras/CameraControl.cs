@@ -17,7 +17,7 @@ namespace JALRAVIO.Cameras
     {
         public static CameraControl Instance { get; } = new CameraControl();
 
-        private readonly string imageFolder = AppDomain.CurrentDomain.BaseDirectory + "Images";
+        private readonly string imageFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Images");
         private int next;
 
         /// <summary>
