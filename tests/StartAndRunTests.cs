@@ -152,6 +152,14 @@ namespace JALRAVIO.AOIStagePart.Tests
         }
 
         [Fact]
+        public void FailedVisionIsLoggedAndNotFollowed()
+        {
+            S.Part.Action_Completed(null);
+
+            Assert.Equal("[流程]算法执行失败", Config.Messages.GetMessages().Last());
+        }
+
+        [Fact]
         public void J13_BrokenCellIsMarkedBurstStopsProductionAndIsSavedApart()
         {
             Config.XMLConfig.ReicpeExtendConfigs = new ReicpeExtendConfigs { UseBurstBoard = true };
