@@ -125,8 +125,7 @@ namespace JALRAVIO.AOIStagePart
         }
 
         /// <summary>
-        /// Six running tuples of per-cell colour means, in the order H, S, V, R, G, B when every
-        /// item is present.
+        /// Six running tuples of per-cell colour means, in the order H, S, V, R, G, B.
         /// </summary>
         private HTuple[] Means = new HTuple[6];
 

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing.Design;
 using System.Linq;
-using System.Threading.Tasks;
+using System.Threading;
 using Xunit;
 
 namespace JALRAVIO.AOIStagePart.Tests
@@ -62,17 +62,21 @@ namespace JALRAVIO.AOIStagePart.Tests
             List<string> said = new List<string>();
             queue.OutLogEvent += said.Add;
             queue.Enqueue(1);
-            Task second = Task.Run(() => queue.Enqueue(2));
+            Thread second = new Thread(() => queue.Enqueue(2));
+            second.Start();
 
-            Assert.False(second.Wait(200));
+            Assert.False(second.Join(200));
             Assert.Contains("WaitTest", said.First());
             Assert.Equal(1, queue.Dequeue());
-            Assert.True(second.Wait(5000));
+            Assert.True(second.Join(5000));
             Assert.Equal(2, queue.Dequeue());
-            Task<int> third = Task.Run(() => queue.Dequeue());
-            Assert.False(third.Wait(200));
+            int third = 0;
+            Thread taker = new Thread(() => third = queue.Dequeue());
+            taker.Start();
+            Assert.False(taker.Join(200));
             queue.Enqueue(3);
-            Assert.Equal(3, third.Result);
+            Assert.True(taker.Join(5000));
+            Assert.Equal(3, third);
         }
     }
 }

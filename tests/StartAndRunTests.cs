@@ -87,7 +87,7 @@ namespace JALRAVIO.AOIStagePart.Tests
             S.Part.Star();
             Station.WaitFor(() => S.SignalsSince(mark).Count(a => a.StartsWith("Data:")) >= 3);
             S.Part.Stop();
-            System.Threading.Thread.Sleep(400);
+            System.Threading.Thread.Sleep(500);
             int[] ids = S.SignalsSince(mark).Where(a => a.StartsWith("Data:")).Select(a => int.Parse(a.Substring(5).Split(',')[0])).ToArray();
             Station.WaitDone(ids.Last().ToString());
 

@@ -16,7 +16,8 @@ namespace JALRAVIO.Core.UserPrivilege
     /// <summary>
     /// Hides a property from a property grid for users below the given group. A grid filters with
     /// BrowsableAttributes = { Browsable(true), PrivilegeBrowsable(viewer's group) }; a property
-    /// without the attribute counts as Default, the lowest group.
+    /// without the attribute counts as Default, the lowest group. Mono's PropertyGrid drops a
+    /// BrowsableAttributes assignment made before the property was first read.
     /// </summary>
     [AttributeUsage(AttributeTargets.Property)]
     public class PrivilegeBrowsableAttribute : Attribute

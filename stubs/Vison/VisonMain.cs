@@ -17,18 +17,17 @@ namespace JALRAVIO.Vison
     public class VisonMain
     {
         protected List<ConfigItemEntity> Parameters = new List<ConfigItemEntity>();
-        protected HTuple[] ParamPaths;
 
         public OperatorRecipe OperatorRecipe { get; set; }
 
         public HalconProcedures Halcon { get; } = new HalconProcedures();
 
         /// <summary>
-        /// Takes the recipe's parameter folders and file.
+        /// Nothing to load from the recipe's parameter folders and file: the parameters come
+        /// through SetParamDef.
         /// </summary>
         public void Load(HTuple[] paths)
         {
-            ParamPaths = paths;
         }
 
         public void SetParamDef(List<ConfigItemEntity> parameters)
