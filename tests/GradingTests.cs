@@ -1,4 +1,3 @@
-using JALRAVIO.Core;
 using JALRAVIO.Entity;
 using Xunit;
 
