@@ -48,9 +48,7 @@ namespace JALRAVIO.Core
         {
             if (!string.IsNullOrEmpty(key))
             {
-                int count;
-                counts.TryGetValue(key, out count);
-                counts[key] = count + 1;
+                counts[key] = CountOf(counts, key) + 1;
             }
         }
 
