@@ -394,7 +394,7 @@ namespace JALRAVIO.AOIStagePart
                     // Pattern-group defects are brightness-scaled by smallImageStrong divided by
                     // the colour V setting. For example, 2 / 0.5 gives a gain of 4. A strength of
                     // 1 or a V of "0" leaves the crop unchanged.
-                    if (cell.DefectType != null && defectConfig.Group == "底纹类")
+                    if (cell.DefectType != null && defectConfig?.Group == "底纹类")
                     {
                         if (_setting.smallImageStrong != 1)
                         {
@@ -606,10 +606,15 @@ namespace JALRAVIO.AOIStagePart
         private HTuple ImageHeight = 0;
 
         /// <summary>
-        /// Counter used for IDs of cells with no trigger ID and in offline mode. It increases only
-        /// in SetSaveImagePath, so such cells take their ID before the counter moves on.
+        /// Counter used for IDs of cells with no trigger ID and in offline mode. It moves on as
+        /// each such cell takes its ID.
         /// </summary>
         private int cellId = 1000000;
+
+        /// <summary>
+        /// Number of the current offline chain; a chain left from before a restart ends.
+        /// </summary>
+        private int offLineChain;
 
         private List<Thread> Threads = new List<Thread>();
 
@@ -683,7 +688,7 @@ namespace JALRAVIO.AOIStagePart
                         }
                         else if (isNextCatch)
                         {
-                            cell.QualityName = qualitys.Where(a => a.Label == "B").FirstOrDefault().Label;
+                            cell.QualityName = (qualitys.Where(a => a.Label == "B").FirstOrDefault() ?? qualitys.Last()).Label;
                             cell.DefectType = "掉片未补";
                             ShowAndLog("[报警][Logic]检测到上一片为掉片未补");
                             isNextCatch = false;
@@ -869,9 +874,9 @@ namespace JALRAVIO.AOIStagePart
                         isFirst = false;
                         Logger.InfoFormat("保存数据统计文件 " + cell.ID);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-
+                        Logger.Warn(ex);
                     }
                     // A manual capture request saves the next ExtraImageCount cells whole and
                     // counts down by one for each cell.
@@ -974,9 +979,8 @@ namespace JALRAVIO.AOIStagePart
         /// </summary>
         private void SetSaveImagePath(Cell cell)
         {
-            cellId++;
             AOIStagePartSetting setting = SystemSettingProvider.Provider.GetSystemSetting<AOIStagePartSetting>();
-            string imageName = DateTime.Now.ToString("HHmmss");
+            string imageName = DateTime.Now.ToString("HHmmssfff");
             string dataFolder = CheckShifts();
             string imageFolder = dataFolder.Replace(setting.SaveDataPath, setting.SaveImagePath);
             CellFilePath savePath = cell.SavePath;
@@ -991,7 +995,7 @@ namespace JALRAVIO.AOIStagePart
             {
                 if (cell.DefectType != null)
                 {
-                    string group = Config.XMLConfig.cellConfigEntity?.Defects.Where(a => a.Used).ToList().Where(a => a.TypeLabel == cell.DefectType).FirstOrDefault().Group;
+                    string group = Config.XMLConfig.cellConfigEntity?.Defects.Where(a => a.Used).ToList().Where(a => a.TypeLabel == cell.DefectType).FirstOrDefault()?.Group;
                     if (setting.IsSaveDefFolder)
                     {
                         imageFolder += group + "\\";
@@ -1166,9 +1170,9 @@ namespace JALRAVIO.AOIStagePart
                     try
                     {
                         string imageType = _stagePartSetting.SaveImageType.ToString();
-                        // Named only by HHmmss, so a second image in the same second overwrites
-                        // the first.
-                        string fileName = path + "/" + DateTime.Now.ToString("HHmmss");
+                        // Named by the time to the millisecond, so images of cells in the same
+                        // second keep apart.
+                        string fileName = path + "/" + DateTime.Now.ToString("HHmmssfff");
                         string fullName = fileName + "." + imageType;
                         if (File.Exists(fullName))
                         {
@@ -1439,7 +1443,7 @@ namespace JALRAVIO.AOIStagePart
             {
                 if (cell == null)
                 {
-                    AddNewCell(new Cell() { ID = cellId.ToString() });
+                    AddNewCell(new Cell() { ID = (cellId++).ToString() });
                 }
                 else
                 {
@@ -1567,9 +1571,10 @@ namespace JALRAVIO.AOIStagePart
         /// </summary>
         private void SetPlugValue(Cell cell)
         {
-            if (PlugsResult != null && typeof(string) == PlugsResult.GetType())
+            object plugsResult = Interlocked.Exchange(ref PlugsResult, null);
+            if (plugsResult != null && typeof(string) == plugsResult.GetType())
             {
-                string[] sr = PlugsResult.ToString().Split(':');
+                string[] sr = plugsResult.ToString().Split(':');
                 if (sr.Length == 2 && !string.IsNullOrEmpty(sr[1]))
                 {
                     double v;
@@ -1599,7 +1604,6 @@ namespace JALRAVIO.AOIStagePart
                     Logger.InfoFormat($"[流程]{cell.ID},插件{sr[0]}检测到结果{sr[1]},质量档位强制设为{cell.QualityName}");
                 }
             }
-            PlugsResult = null;
         }
 
         private void GetImage(Cell cell)
@@ -1753,7 +1757,8 @@ namespace JALRAVIO.AOIStagePart
             ShowAndLog("[流程]等待TRG");
             if (SystemSettingProvider.Provider.GetSystemSetting<AOIStagePartSetting>().IsSimulated)
             {
-                AddNewCell(new Cell() { ID = cellId.ToString() });
+                offLineChain++;
+                AddNewCell(new Cell() { ID = (cellId++).ToString() });
                 if ((isRun) && _stagePartSetting.IsAutoContinue)
                 {
                     RunOffLine();
@@ -1769,16 +1774,22 @@ namespace JALRAVIO.AOIStagePart
         }
 
         /// <summary>
-        /// Each fed cell schedules the next one, and the chain ends once isRun goes false.
+        /// Each fed cell schedules the next one, and the chain ends once isRun goes false or Star
+        /// begins a new chain.
         /// </summary>
         public void RunOffLine()
         {
             if ((isRun) && _stagePartSetting.IsAutoContinue)
             {
+                int chain = offLineChain;
                 Task.Factory.StartNew(() => 
                 {
                     Thread.Sleep(_stagePartSetting.WaitTime);
-                    AddNewCell(new Cell() { ID = cellId.ToString() });
+                    if (chain != offLineChain)
+                    {
+                        return;
+                    }
+                    AddNewCell(new Cell() { ID = (cellId++).ToString() });
                     RunOffLine();
                 });
             }

@@ -116,17 +116,22 @@ namespace JALRAVIO.AOIStagePart.Tests
                 S.Cpp.Trigger(new Cell { ID = "J4" });
                 Station.WaitDone("J4");
                 string counterId = S.Get<int>("cellId").ToString();
+                string nextId = (int.Parse(counterId) + 1).ToString();
                 S.Cpp.Trigger();
-                Station.WaitDone(counterId);
+                S.Cpp.Trigger();
+                Station.WaitDone(nextId);
                 S.Part.Stop();
                 S.Cpp.Trigger(new Cell { ID = "J4late" });
 
-                // The spot grades the first cell as the last quality (Other, 9), the next picture
-                // is clean (A, 1); V ≈ 163 is colour 浅 (2).
-                Assert.Equal(new[] { "State:1", "TOK", "Data:J4,9,2", "TOK", "Data:" + counterId + ",1,2", "State:2" }, S.SignalsSince(mark));
-                Assert.Equal(counterId, result.ID);
-                Assert.Equal("A", result.QualityName);
-                Station.WaitFor(() => images == 2);
+                // The pictures alternate: the spot grades a cell as the last quality (Other, 9),
+                // the clean one as A (1); V ≈ 163 is colour 浅 (2). Two cells queued together
+                // without IDs take one counter value each.
+                string[] signals = S.SignalsSince(mark);
+                Assert.Equal(new[] { "State:1", "Data:J4,9,2", "Data:" + counterId + ",1,2", "Data:" + nextId + ",9,2", "State:2" }, signals.Where(a => a != "TOK"));
+                Assert.Equal(3, signals.Count(a => a == "TOK"));
+                Assert.Equal(nextId, result.ID);
+                Assert.Equal("Other", result.QualityName);
+                Station.WaitFor(() => images == 3);
                 Assert.Contains("[信息]接收到TRGJ4late信号，但是程序未运行", Config.Messages.GetMessages());
             }
             finally
