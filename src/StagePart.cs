@@ -36,10 +36,10 @@ namespace JALRAVIO.AOIStagePart
         private AOIStagePartSetting _stagePartSetting;
         private static ILog Logger;
         private Msg Mess;
-        string CellTypeMeanFLoder;
+        string CellTypeMeanFolder;
 
         /// <summary>
-        /// Construction order matters. The recipe must load first, because FristRun warms up the
+        /// Construction order matters. The recipe must load first, because FirstRun warms up the
         /// loaded vision. The worker threads start only after the devices are wired. InitRecipe
         /// throws when no recipe is set or it fails to load, so the object is never created in that
         /// case.
@@ -47,14 +47,14 @@ namespace JALRAVIO.AOIStagePart
         public StagePart()
         {
             Mess = Config.Messages;
-            CellTypeMeanFLoder = FilePath.GetVisonDllGridParamPath(Config.OperatorRecipt.Name) + "/Means/";
+            CellTypeMeanFolder = FilePath.GetVisonDllGridParamPath(Config.OperatorRecipt.Name) + "/Means/";
             TextLogWriterSetting logSetting = new TextLogWriterSetting("stage", "stage", "stage.log");
             logSetting.MaxFileSize = logSetting.MaxFileSize * 5;
             Logger = TextLogHelper.Create(logSetting);
             InitRecipe();
             if (InitDevices())
             {
-                FristRun();
+                FirstRun();
                 InitTask();
             }
             // The six colour-mean tuples are created here, after InitTask has already started the
@@ -146,7 +146,7 @@ namespace JALRAVIO.AOIStagePart
         /// recent cells. It then sends alarm and stop signals and shows a message box as the rules
         /// require.
         /// </summary>
-        private void Warining(Cell cell)
+        private void Warning(Cell cell)
         {
             HistoryCellData historyCellData = new HistoryCellData();
             historyCellData.ID = cell.ID;
@@ -163,10 +163,10 @@ namespace JALRAVIO.AOIStagePart
                 historyCellDatas.Dequeue();
             }
             bool warn = false;
-            bool singelWarn = false;
+            bool singleWarn = false;
             string warnContent = "";
             bool IsShow = false;
-            bool SigalWarn = false;
+            bool SignalWarn = false;
             bool SignErr = false;
             int WarnUser = 0;
 
@@ -199,27 +199,27 @@ namespace JALRAVIO.AOIStagePart
                             // The default treats TotolTime as minutes. When TimeType does not
                             // parse, TryParse leaves the enum's default value, which the switch
                             // may or may not map.
-                            int totolTime = warningWay.TotolTime * 60;
+                            int totalTime = warningWay.TotolTime * 60;
                             TimeType timeType;
                             Enum.TryParse<TimeType>(warningWay.TimeType, out timeType);
                             switch (timeType)
                             {
                                 case TimeType.小时:
-                                        totolTime = warningWay.TotolTime * 60 * 60;
+                                        totalTime = warningWay.TotolTime * 60 * 60;
                                         break;
                                 case TimeType.分钟:
-                                        totolTime = warningWay.TotolTime * 60;
+                                        totalTime = warningWay.TotolTime * 60;
                                         break;
                                 case TimeType.秒:
-                                        totolTime = warningWay.TotolTime;
+                                        totalTime = warningWay.TotolTime;
                                         break;
                                 default:
                                     break;
                             }
 
-                            // Keeps only cells recorded within totolTime seconds of now. For
+                            // Keeps only cells recorded within totalTime seconds of now. For
                             // example, 5 minutes gives 300 s.
-                            historyCellDatasTemp = historyCellDatasTemp.Where(o => (DateTime.Now - o.Time).TotalSeconds <= (totolTime)).ToList();
+                            historyCellDatasTemp = historyCellDatasTemp.Where(o => (DateTime.Now - o.Time).TotalSeconds <= (totalTime)).ToList();
                             controlReason = string.Format("{0}{1}内,", warningWay.TotolTime, warningWay.TimeType);
 
                         }
@@ -270,7 +270,7 @@ namespace JALRAVIO.AOIStagePart
                             warn = true;
                             warnContent += "\t" + controlReason + "\r";
                             IsShow |= warningWay.IsShow == "是";
-                            SigalWarn |= (warningWay.WarningType == "报警信号" || warningWay.WarningType == "同时发送");
+                            SignalWarn |= (warningWay.WarningType == "报警信号" || warningWay.WarningType == "同时发送");
                             SignErr |= (warningWay.WarningType == "停机信号" || warningWay.WarningType == "同时发送");
                             // Keeps the highest user group needed among the rules that fired.
                             WarnUser = CheckUserGroup(warningWay.UserGroup, WarnUser);
@@ -284,7 +284,7 @@ namespace JALRAVIO.AOIStagePart
             // the rule counts are.
             if (!string.IsNullOrEmpty(cell.DefectType) && JALRAVIO.Core.Config.XMLConfig.warningConfig.SingleWarn)
             {
-                singelWarn = true;
+                singleWarn = true;
             }
             // When any rule fires, every counter not marked IsSingelWarning is reset too, so rules
             // that are not single restart their windows together.
@@ -299,7 +299,7 @@ namespace JALRAVIO.AOIStagePart
                     }
                 }
             }
-            if (warn | singelWarn)
+            if (warn | singleWarn)
             {
                 ShowAndLog("发送报警信号");
                 OutAlarm();
@@ -358,16 +358,16 @@ namespace JALRAVIO.AOIStagePart
             // to write CSV headers again on the first cell after start.
             if (Means[0].Length < 500 && Means[0].Length > 0)
             {
-                if (!Directory.Exists(CellTypeMeanFLoder))
+                if (!Directory.Exists(CellTypeMeanFolder))
                 {
-                    Directory.CreateDirectory(CellTypeMeanFLoder);
+                    Directory.CreateDirectory(CellTypeMeanFolder);
                 }
-                HOperatorSet.WriteTuple(Means[0], CellTypeMeanFLoder + "Mean1.tup");
-                HOperatorSet.WriteTuple(Means[1], CellTypeMeanFLoder + "Mean2.tup");
-                HOperatorSet.WriteTuple(Means[2], CellTypeMeanFLoder + "Mean3.tup");
-                HOperatorSet.WriteTuple(Means[3], CellTypeMeanFLoder + "Mean4.tup");
-                HOperatorSet.WriteTuple(Means[4], CellTypeMeanFLoder + "Mean5.tup");
-                HOperatorSet.WriteTuple(Means[5], CellTypeMeanFLoder + "Mean6.tup");
+                HOperatorSet.WriteTuple(Means[0], CellTypeMeanFolder + "Mean1.tup");
+                HOperatorSet.WriteTuple(Means[1], CellTypeMeanFolder + "Mean2.tup");
+                HOperatorSet.WriteTuple(Means[2], CellTypeMeanFolder + "Mean3.tup");
+                HOperatorSet.WriteTuple(Means[3], CellTypeMeanFolder + "Mean4.tup");
+                HOperatorSet.WriteTuple(Means[4], CellTypeMeanFolder + "Mean5.tup");
+                HOperatorSet.WriteTuple(Means[5], CellTypeMeanFolder + "Mean6.tup");
             }
           
         }
@@ -510,8 +510,8 @@ namespace JALRAVIO.AOIStagePart
             var dirInfo = new DirectoryInfo(dirName);
             try
             {
-                DateTime now = dirInfo.CreationTime;
-                if (now >= start.Date && now <= end.Date)
+                DateTime creationTime = dirInfo.CreationTime;
+                if (creationTime >= start.Date && creationTime <= end.Date)
                 {
                     return true;
                 }
@@ -538,8 +538,8 @@ namespace JALRAVIO.AOIStagePart
             }
             foreach (FileInfo fileInfo in dirInfo.GetFiles("*.*", SearchOption.AllDirectories))
             {
-                DateTime now = fileInfo.CreationTime;
-                if (now >= start.Date && now <= end.Date)
+                DateTime creationTime = fileInfo.CreationTime;
+                if (creationTime >= start.Date && creationTime <= end.Date)
                 {
                     s.Add(fileInfo.FullName);
                 }
@@ -549,7 +549,7 @@ namespace JALRAVIO.AOIStagePart
 
 
         [HandleProcessCorruptedStateExceptions]
-        private void DeleteFristFile(string path, int max, bool next = true)
+        private void DeleteFirstFile(string path, int max, bool next = true)
         {
             if (Directory.Exists(path))
             {
@@ -569,7 +569,7 @@ namespace JALRAVIO.AOIStagePart
                     // files that existed before this call.
                     if ((files.Length - max > 2) & next)
                     {
-                        DeleteFristFile(path, max, false);
+                        DeleteFirstFile(path, max, false);
                     }
                 }
                 catch (Exception)
@@ -583,7 +583,7 @@ namespace JALRAVIO.AOIStagePart
         private CameraControl _mainCamera;
         private CommControl _cpp;
         public bool isRun = false;
-        private int SaveAllIamgeByByCount;
+        private int SaveAllImageByCount;
         private object PlugsResult;
         private bool isNextCatch;
         private ScreenMain _screen;
@@ -597,7 +597,7 @@ namespace JALRAVIO.AOIStagePart
         private DataFileOperate mesFileOperate = new DataFileOperate();
         private DataFileOperate dataFileOperate = new DataFileOperate();
         private DataFileOperate sumFileOperate = new DataFileOperate();
-        private DataFileOperate perentFileOperate = new DataFileOperate();
+        private DataFileOperate percentFileOperate = new DataFileOperate();
         private DataFileOperate infoFileOperate = new DataFileOperate();
         private DataFileOperate pointFileOperate = new DataFileOperate();
         private DataFileOperate cellInfoFileOperate = new DataFileOperate();
@@ -800,7 +800,7 @@ namespace JALRAVIO.AOIStagePart
                         Config.XMLConfig.CellBuffer.Enqueue(bufferCell);
                     }
                     Logger.InfoFormat("刷新界面 " + cell.ID);
-                    Warining(cell);
+                    Warning(cell);
                     Logger.InfoFormat("报警监控 " + cell.ID);
                     // CheckShifts may clear the dataset when the shift changes. It runs after this
                     // cell was added above, so the first cell of a new shift is cleared with the
@@ -856,9 +856,9 @@ namespace JALRAVIO.AOIStagePart
                         string percentFile = shiftFolder + "Percent" + Global.CurrentFurmulaName + ".csv";
                         if (!File.Exists(percentFile) || isFirst)
                         {
-                            perentFileOperate.Add(Tool.ListToString(Config.XMLConfig.DataSetEntity.GetTotalHeads(), ','), percentFile);
+                            percentFileOperate.Add(Tool.ListToString(Config.XMLConfig.DataSetEntity.GetTotalHeads(), ','), percentFile);
                         }
-                        perentFileOperate.Add(Tool.ListToString(Config.XMLConfig.DataSetEntity.GetTotalPercentValues(), ','), percentFile);
+                        percentFileOperate.Add(Tool.ListToString(Config.XMLConfig.DataSetEntity.GetTotalPercentValues(), ','), percentFile);
                         Logger.InfoFormat("保存Percent文件完成 " + cell.ID);
 
                         string cellInfoFile = shiftFolder + "CellInfo" + Global.CurrentFurmulaName + ".csv";
@@ -880,10 +880,10 @@ namespace JALRAVIO.AOIStagePart
                     }
                     // A manual capture request saves the next ExtraImageCount cells whole and
                     // counts down by one for each cell.
-                    if (SaveAllIamgeByByCount > 0)
+                    if (SaveAllImageByCount > 0)
                     {
                         SaveExtraImage(cell);
-                        SaveAllIamgeByByCount--;
+                        SaveAllImageByCount--;
                         Logger.InfoFormat("保存手动存图 " + cell.ID);
                     }
                     Logger.InfoFormat("保存特殊图片 " + cell.ID);
@@ -1120,7 +1120,7 @@ namespace JALRAVIO.AOIStagePart
             string saveName = cell.SavePath.ImageName;
             path += "/Image/";
             Directory.CreateDirectory(path);
-            DeleteFristFile(path, _stagePartSetting.MaxSaveCount);
+            DeleteFirstFile(path, _stagePartSetting.MaxSaveCount);
             Task saveTask = new Task(() =>
             {
                 if (cell.RealImage != null)
@@ -1200,17 +1200,17 @@ namespace JALRAVIO.AOIStagePart
         public void SaveSmallImageAndFile(Cell cell)
         {
             string path = cell.SavePath.SmallImagePath;
-            string floder = Path.GetDirectoryName(path);
+            string folder = Path.GetDirectoryName(path);
             Task saveTask = new Task(() =>
             {
                 if (cell.SmallImage != null)
                 {
                     try
                     {
-                        if (!Directory.Exists(floder))
+                        if (!Directory.Exists(folder))
                         {
-                            Logger.InfoFormat("[流程]创建路径{0}", floder);
-                            Directory.CreateDirectory(floder);
+                            Logger.InfoFormat("[流程]创建路径{0}", folder);
+                            Directory.CreateDirectory(folder);
                         }
                         HOperatorSet.WriteImage(cell.SmallImage, "jpg", 0, path);
                     }
@@ -1231,7 +1231,7 @@ namespace JALRAVIO.AOIStagePart
         public void SaveZipImageAndFile(Cell cell)
         {
             string path = cell.SavePath.ZipImagePath;
-            string floder = Path.GetDirectoryName(path);
+            string folder = Path.GetDirectoryName(path);
             Task.Factory.StartNew(() =>
             {
                 if (cell.RealImage != null)
@@ -1274,10 +1274,10 @@ namespace JALRAVIO.AOIStagePart
                         }
                         HOperatorSet.ZoomImageFactor(markedImage, out zoomImage, 0.5, 0.5, "constant");
                         HOperatorSet.GetImageSize(zoomImage, out width, out height);
-                        if (!Directory.Exists(floder))
+                        if (!Directory.Exists(folder))
                         {
-                            Logger.InfoFormat("[流程]创建路径{0}", floder);
-                            Directory.CreateDirectory(floder);
+                            Logger.InfoFormat("[流程]创建路径{0}", folder);
+                            Directory.CreateDirectory(folder);
                         }
                         if (width > 1000 || height > 1000)
                         {
@@ -1389,7 +1389,7 @@ namespace JALRAVIO.AOIStagePart
         /// one and a blank 5120×5120 byte image if not, so the first real cell does not pay the
         /// setup cost.
         /// </summary>
-        private void FristRun()
+        private void FirstRun()
         {
             HObject ho_Test;
             HOperatorSet.GenImageConst(out ho_Test, "byte", 5120, 5120);
@@ -1472,7 +1472,7 @@ namespace JALRAVIO.AOIStagePart
         {
             // Capture stage: the TOK signal goes out right after the frame is taken, before vision
             // runs, so the line can move on while analysis goes on.
-            Thread visionThread = CrtThread(
+            Thread visionThread = CreateThread(
                 () =>
                 {
                     var cell = waitGetImageList.Dequeue();
@@ -1486,7 +1486,7 @@ namespace JALRAVIO.AOIStagePart
                     GetImageSuccess(cell);
                     waitVisionList.Enqueue(cell);
                 }, ThreadPriority.Highest);
-            Thread actionThread = CrtThread(
+            Thread actionThread = CreateThread(
                 () =>
                 {
                     var cell = waitVisionList.Dequeue();
@@ -1502,7 +1502,7 @@ namespace JALRAVIO.AOIStagePart
             // Screening stage. The order matters: RunScreen sets the grade, the plug-in result may
             // override it, the save paths are built from the final defect type, and
             // Screen_Complete then maps the grade to signals and sends them.
-            Thread screenThread = CrtThread(
+            Thread screenThread = CreateThread(
                 () =>
                 {
                     var cell = waitScreenList.Dequeue();
@@ -1534,7 +1534,7 @@ namespace JALRAVIO.AOIStagePart
                 }, ThreadPriority.Highest);
             // Post-processing runs at lower priority than the capture, vision and screening
             // threads, which lets saving and statistics lag behind without slowing grading.
-            Thread otherThread = CrtThread(
+            Thread otherThread = CreateThread(
                 () =>
                 {
                     var cell = waitOtherList.Dequeue();
@@ -1622,17 +1622,17 @@ namespace JALRAVIO.AOIStagePart
                 // normal vision run for this cell.
                 if (Config.XMLConfig.ReicpeExtendConfigs?.UseBurstBoard == true)
                 {
-                    HObject imgWithSynchronousTriangles = null;
+                    HObject brokenRegion = null;
                     try
                     {
-                        ((VisonMain)_vison).Halcon.Export.SilkScreenBrokenCheck(cell.Image, ref imgWithSynchronousTriangles);
+                        ((VisonMain)_vison).Halcon.Export.SilkScreenBrokenCheck(cell.Image, ref brokenRegion);
                     }
                     catch (Exception)
                     {
                         ShowAndLog(string.Format("[流程]爆板检测失败"));
                     }
 
-                    if (imgWithSynchronousTriangles == null)
+                    if (brokenRegion == null)
                     {
                         _vison.RunAction(cell, SystemSettingProvider.Provider.GetSystemSetting<AOIStagePartSetting>().RunVisionTimeOut, false);
 
@@ -1717,7 +1717,7 @@ namespace JALRAVIO.AOIStagePart
         /// The threads are background threads and die with the process; Stop only clears isRun and
         /// never ends them.
         /// </summary>
-        private Thread CrtThread(Action action, ThreadPriority priority = ThreadPriority.AboveNormal)
+        private Thread CreateThread(Action action, ThreadPriority priority = ThreadPriority.AboveNormal)
         {
             return new Thread(() =>
             {
@@ -1739,7 +1739,7 @@ namespace JALRAVIO.AOIStagePart
 
         public void BeginSave5Image()
         {
-            SaveAllIamgeByByCount = _stagePartSetting.ExtraImageCount;
+            SaveAllImageByCount = _stagePartSetting.ExtraImageCount;
         }
 
 
@@ -1817,23 +1817,23 @@ namespace JALRAVIO.AOIStagePart
             FilePathPre = aOIStagePartSetting.SaveDataPath + "/";
 
             DateTime nowDate = DateTime.Now;
-            string[] timess = nowDate.ToString("HH:mm").Split(new char[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] timeParts = nowDate.ToString("HH:mm").Split(new char[] { ':' }, StringSplitOptions.RemoveEmptyEntries);
             // Time of day in hours. For example, 14:30 gives 14.5, which is compared with each
             // shift's start Time.
-            double workTime = Convert.ToInt32(timess[0]) + (Convert.ToInt32(timess[1]) / 60.0);
+            double workTime = Convert.ToInt32(timeParts[0]) + (Convert.ToInt32(timeParts[1]) / 60.0);
 
             List<double> workTimes = _setting.Shifts.Where(a => Convert.ToDouble(a.Time) <= workTime).Select(a => Convert.ToDouble(a.Time)).ToList();
 
-            string c = string.IsNullOrEmpty(aOIStagePartSetting.DateFormat) ? "yyyy-MM-dd" : aOIStagePartSetting.DateFormat;
+            string dateFormat = string.IsNullOrEmpty(aOIStagePartSetting.DateFormat) ? "yyyy-MM-dd" : aOIStagePartSetting.DateFormat;
             if (workTimes.Count > 0)
             {
-                FilePathPre += DateTime.Now.ToString(c) + "/" + workTimes.Max().ToString() + "/";
+                FilePathPre += DateTime.Now.ToString(dateFormat) + "/" + workTimes.Max().ToString() + "/";
             }
             else
             {
                 // Last() assumes the shifts are listed in time order, so the final entry is the
                 // latest start of the day.
-                FilePathPre += DateTime.Now.AddDays(-1).ToString(c) + "/" + _setting.Shifts.Last().Time + "/";
+                FilePathPre += DateTime.Now.AddDays(-1).ToString(dateFormat) + "/" + _setting.Shifts.Last().Time + "/";
             }
             // GetDirectoryName normalises the separators, and the trailing slash is then added
             // back.

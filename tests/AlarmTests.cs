@@ -36,7 +36,7 @@ namespace JALRAVIO.AOIStagePart.Tests
             int mark = S.Cpp.Signals.Length;
             foreach (Cell cell in cells)
             {
-                S.Call("Warining", cell);
+                S.Call("Warning", cell);
             }
             return S.SignalsSince(mark);
         }

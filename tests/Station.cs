@@ -73,7 +73,7 @@ namespace JALRAVIO.AOIStagePart.Tests
             TargetInvocationException refused = Assert.Throws<TargetInvocationException>(() => typeof(StagePart).GetConstructor(Type.EmptyTypes).Invoke(Part, null));
             Assert.Equal("当前配方非法,请联系管理员", refused.InnerException.Message);
             Call("InitDevices");
-            Call("FristRun");
+            Call("FirstRun");
             Call("InitTask");
             HTuple[] means = Get<HTuple[]>("Means");
             for (int i = 0; i < means.Length; i++)
