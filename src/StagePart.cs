@@ -116,7 +116,7 @@ namespace JALRAVIO.AOIStagePart
                     // then end up shorter than Means[0].
                     if (item != null && Means[0].Length < 500 && i < Means.Length)
                     {
-                        Means[i].Append(Convert.ToDouble(((HTuple)item.Value).D));
+                        Means[i].Append(((HTuple)item.Value).D);
                     }
                     i++;
                 }
@@ -282,7 +282,7 @@ namespace JALRAVIO.AOIStagePart
             }
             // With SingleWarn on, every cell with a defect type raises the alarm signal, whatever
             // the rule counts are.
-            if (!string.IsNullOrEmpty(cell.DefectType) && JALRAVIO.Core.Config.XMLConfig.warningConfig.SingleWarn)
+            if (!string.IsNullOrEmpty(cell.DefectType) && Config.XMLConfig.warningConfig.SingleWarn)
             {
                 singleWarn = true;
             }
@@ -291,11 +291,11 @@ namespace JALRAVIO.AOIStagePart
             if (warn)
             {
                 List<WarningWays> keys = DicWarnCounts.Keys.ToList();
-                for (int j = 0; j < keys.Count(); j++)
+                for (int j = 0; j < keys.Count; j++)
                 {
-                    if (!keys.ElementAt(j).IsSingelWarning)
+                    if (!keys[j].IsSingelWarning)
                     {
-                        DicWarnCounts[keys.ElementAt(j)] = 0;
+                        DicWarnCounts[keys[j]] = 0;
                     }
                 }
             }
@@ -312,11 +312,11 @@ namespace JALRAVIO.AOIStagePart
                 OutErr();
                 // The stop is lifted automatically when configured, or when no message box will
                 // ask an operator to acknowledge it. Otherwise it waits for manual action.
-                if (JALRAVIO.Core.Config.XMLConfig.WarnConfig.IsAutoResetErrSingle || IsShow == false)
+                if (Config.XMLConfig.WarnConfig.IsAutoResetErrSingle || IsShow == false)
                 {
                     Task.Factory.StartNew(()=> 
                     {
-                        Thread.Sleep(JALRAVIO.Core.Config.XMLConfig.WarnConfig.AutoResetErrSingleDTime);
+                        Thread.Sleep(Config.XMLConfig.WarnConfig.AutoResetErrSingleDTime);
                         StarCpp();
                     });
                 }
@@ -335,8 +335,7 @@ namespace JALRAVIO.AOIStagePart
         {
             UserPrivilege.UserGroup userGroup1Enum;
             Enum.TryParse<UserPrivilege.UserGroup>(userGroup1, out userGroup1Enum);
-            UserPrivilege.UserGroup userGroup2Enum;
-            Enum.TryParse<UserPrivilege.UserGroup>(userGroup2.ToString(), out userGroup2Enum);
+            UserPrivilege.UserGroup userGroup2Enum = (UserPrivilege.UserGroup)userGroup2;
             if (userGroup1Enum <= userGroup2Enum)
             {
                 return (int)userGroup2Enum;
@@ -389,7 +388,7 @@ namespace JALRAVIO.AOIStagePart
                     HObject ho_CropImage;
                     HOperatorSet.CropDomain(ho_ReduceImage, out ho_CropImage);
                     cell.SmallImage = ho_CropImage;
-                    var defectConfig = JALRAVIO.Core.Config.XMLConfig.cellConfigEntity.Defects.Where(a => a.TypeLabel == cell.DefectType).FirstOrDefault();
+                    var defectConfig = Config.XMLConfig.cellConfigEntity.Defects.Where(a => a.TypeLabel == cell.DefectType).FirstOrDefault();
                     HObject ho_CompleteImage = new HObject();
                     // Pattern-group defects are brightness-scaled by smallImageStrong divided by
                     // the colour V setting. For example, 2 / 0.5 gives a gain of 4. A strength of
@@ -398,7 +397,7 @@ namespace JALRAVIO.AOIStagePart
                     {
                         if (_setting.smallImageStrong != 1)
                         {
-                            var colorConfig = JALRAVIO.Core.Config.XMLConfig.cellConfigEntity.Defects.Where(a => a.TypeLabel == "颜色检测").FirstOrDefault();
+                            var colorConfig = Config.XMLConfig.cellConfigEntity.Defects.Where(a => a.TypeLabel == "颜色检测").FirstOrDefault();
                             if (colorConfig != null)
                             {
                                 ConfigItemEntity colorConfigV = colorConfig.Items.Where(a => a.Label.Contains("V")).FirstOrDefault();
@@ -431,13 +430,9 @@ namespace JALRAVIO.AOIStagePart
             int max = _stagePartSetting.ImgSaveDays;
 
             DateTime bdt = DateTime.Now;
-            // edt (midnight today) is computed but never used. Only ste, midnight ImgSaveDays ago,
-            // limits deletion.
-            DateTime edt = DateTime.ParseExact(bdt.ToString("yyyyMMdd-00:00:00"), "yyyyMMdd-HH:mm:ss", null);
-
-            bdt = DateTime.Now;
-            bdt = bdt.AddDays(0 - max);
-            DateTime ste = DateTime.ParseExact(bdt.ToString("yyyyMMdd-00:00:00"), "yyyyMMdd-HH:mm:ss", null);
+            // Folders and files created up to midnight ImgSaveDays ago are deleted.
+            bdt = bdt.AddDays(-max);
+            DateTime deleteUntil = DateTime.ParseExact(bdt.ToString("yyyyMMdd-00:00:00"), "yyyyMMdd-HH:mm:ss", null);
 
             if (!string.IsNullOrEmpty(dataFolderPath))
             {
@@ -446,30 +441,28 @@ namespace JALRAVIO.AOIStagePart
                 {
                     foreach (string dirName in dirNames)
                     {
-                        if (IsValidDirectory(dirName, DateTime.MinValue, ste))
+                        if (IsValidDirectory(dirName, DateTime.MinValue, deleteUntil))
                         {
                             try
                             {
                                 Directory.Delete(dirName, true);
                             }
-                            catch (Exception ex)
+                            catch (Exception)
                             {
-                                var a = ex.Source;
                             }
                         }
                         // Files are checked even inside a directory just removed. FindValidFiles
                         // then finds that the directory no longer exists and returns an empty
                         // list.
-                        List<string> dicList = FindValidFiles(dirName, DateTime.MinValue, ste);
+                        List<string> dicList = FindValidFiles(dirName, DateTime.MinValue, deleteUntil);
                         foreach (string fileName in dicList)
                         {
                             try
                             {
                                 File.Delete(fileName);
                             }
-                            catch (Exception ex)
+                            catch (Exception)
                             {
-                                var a = ex.Source;
                             }
                         }
 
@@ -517,9 +510,8 @@ namespace JALRAVIO.AOIStagePart
                 }
                 return false;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var a = ex.Source;
             }
             return true;
         }
@@ -834,7 +826,7 @@ namespace JALRAVIO.AOIStagePart
                         }
                         else
                         {
-                            Logger.InfoFormat(string.Format("保存Data异常,数据个数对不上 {0},[标题数:{1},数据数{2}]", cell.ID, headCount, values.Count));
+                            Logger.InfoFormat("保存Data异常,数据个数对不上 {0},[标题数:{1},数据数{2}]", cell.ID, headCount, values.Count);
                         }
 
                         string sumFile = shiftFolder + "Sum" + Global.CurrentFurmulaName + ".csv";
@@ -995,7 +987,7 @@ namespace JALRAVIO.AOIStagePart
             {
                 if (cell.DefectType != null)
                 {
-                    string group = Config.XMLConfig.cellConfigEntity?.Defects.Where(a => a.Used).ToList().Where(a => a.TypeLabel == cell.DefectType).FirstOrDefault()?.Group;
+                    string group = Config.XMLConfig.cellConfigEntity?.Defects.Where(a => a.Used).Where(a => a.TypeLabel == cell.DefectType).FirstOrDefault()?.Group;
                     if (setting.IsSaveDefFolder)
                     {
                         imageFolder += group + "\\";
@@ -1350,10 +1342,10 @@ namespace JALRAVIO.AOIStagePart
                     _screen = new ScreenMain();
                     visonDefPath.Append(FilePath.GetVisonDllParamPath(Config.OperatorRecipt.DllParamPath));
                     visonDefPath.Append(FilePath.GetVisonDllGridParamPath(Global.CurrentFurmulaName));
-                    ((VisonMain)_vison).Load(new HTuple[] { visonDefPath, FilePath.GetVisonDllFilePath(Config.OperatorRecipt) });
+                    _vison.Load(new HTuple[] { visonDefPath, FilePath.GetVisonDllFilePath(Config.OperatorRecipt) });
                     Config.OperatorRecipt.Name = Global.CurrentFurmulaName;
-                    ((VisonMain)_vison).SetParamDef(Config.OperatorRecipt.GetVsionDefParm());
-                    ((VisonMain)_vison).OperatorRecipe = Config.OperatorRecipt;
+                    _vison.SetParamDef(Config.OperatorRecipt.GetVsionDefParm());
+                    _vison.OperatorRecipe = Config.OperatorRecipt;
 
                 }
                 catch (Exception ex)
@@ -1396,7 +1388,7 @@ namespace JALRAVIO.AOIStagePart
             if (Directory.Exists(_stagePartSetting.SaveImagePath + "/Image/"))
             {
                 string[] list = Directory.GetFiles(_stagePartSetting.SaveImagePath + "/Image/");
-                if (list.Count() > 0)
+                if (list.Length > 0)
                 {
                     try
                     {
@@ -1550,7 +1542,7 @@ namespace JALRAVIO.AOIStagePart
                     };
                     // A full collection after every cell frees the large image objects left
                     // behind. It costs time on this thread only.
-                    System.GC.Collect();
+                    GC.Collect();
                     GC.WaitForPendingFinalizers();
                 }, ThreadPriority.BelowNormal);
             Threads.Add(visionThread);
@@ -1625,11 +1617,11 @@ namespace JALRAVIO.AOIStagePart
                     HObject brokenRegion = null;
                     try
                     {
-                        ((VisonMain)_vison).Halcon.Export.SilkScreenBrokenCheck(cell.Image, ref brokenRegion);
+                        _vison.Halcon.Export.SilkScreenBrokenCheck(cell.Image, ref brokenRegion);
                     }
                     catch (Exception)
                     {
-                        ShowAndLog(string.Format("[流程]爆板检测失败"));
+                        ShowAndLog("[流程]爆板检测失败");
                     }
 
                     if (brokenRegion == null)
@@ -1640,7 +1632,7 @@ namespace JALRAVIO.AOIStagePart
                     else
                     {
                         cell.IsBurstBoard = true;
-                        ShowAndLog(string.Format("[MsgBox][Stop][警报]检测到爆板"));
+                        ShowAndLog("[MsgBox][Stop][警报]检测到爆板");
                         OutErr();
                         Stop();
                     }
@@ -1759,7 +1751,7 @@ namespace JALRAVIO.AOIStagePart
             {
                 offLineChain++;
                 AddNewCell(new Cell() { ID = (cellId++).ToString() });
-                if ((isRun) && _stagePartSetting.IsAutoContinue)
+                if (isRun && _stagePartSetting.IsAutoContinue)
                 {
                     RunOffLine();
                 }
@@ -1779,7 +1771,7 @@ namespace JALRAVIO.AOIStagePart
         /// </summary>
         public void RunOffLine()
         {
-            if ((isRun) && _stagePartSetting.IsAutoContinue)
+            if (isRun && _stagePartSetting.IsAutoContinue)
             {
                 int chain = offLineChain;
                 Task.Factory.StartNew(() => 
