@@ -47,7 +47,7 @@ namespace JALRAVIO.AOIStagePart.Tests
         }
 
         [Fact]
-        public void J10_EachRuleKindFiresWhenItsCountReachesDefCount()
+        public void EachRuleKindFiresWhenItsCountReachesDefCount()
         {
             WarningWays grade = Rule("挡位类型", "B", 2);
             grade.IsUseMaxControl = true;

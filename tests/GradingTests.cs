@@ -23,7 +23,7 @@ namespace JALRAVIO.AOIStagePart.Tests
         }
 
         [Fact]
-        public void J6_DefectOverItsThresholdSetsTypeAndGrade()
+        public void DefectOverItsThresholdSetsTypeAndGrade()
         {
             Cell spot = Station.CellOf("spot", Station.MakeImage(Station.Root + "out/spot.png", spot: true));
             S.Call("RunAction", spot);
@@ -100,7 +100,7 @@ namespace JALRAVIO.AOIStagePart.Tests
         }
 
         [Fact]
-        public void J7_PluginResultSetsTheDefectAndGradeOfTheNextCell()
+        public void PluginResultSetsTheDefectAndGradeOfTheNextCell()
         {
             S.Plug.Raise("划痕:2.5");
             Cell sized = Grade(new Cell { ID = "1" });

@@ -23,7 +23,7 @@ namespace JALRAVIO.AOIStagePart.Tests
         }
 
         [Fact]
-        public void J14_SettingsKeepDefaultsUntilSetAndTheirValuesAndTypesThroughSaveAndLoad()
+        public void SettingsKeepDefaultsUntilSetAndTheirValuesAndTypesThroughSaveAndLoad()
         {
             Assert.Equal(new object[] { 30, true, ImageType.hobj }, new object[] { S.Setting.ImgSaveDays, S.Setting.IsSaveBadCell, S.Setting.SaveImageType });
             S.Setting.ImgSaveDays = 7;

@@ -33,7 +33,7 @@ namespace JALRAVIO.AOIStagePart.Tests
         }
 
         [Fact]
-        public void J1_StartEndsAtTheLicenceOrSaysWhyTheRecipeDidNotLoad()
+        public void StartEndsAtTheLicenceOrSaysWhyTheRecipeDidNotLoad()
         {
             Config.XMLConfig.CurrentRecipe = "";
             Assert.Equal("当前未设置当前配方,请设置配方", Construct());
@@ -57,7 +57,7 @@ namespace JALRAVIO.AOIStagePart.Tests
         }
 
         [Fact]
-        public void J2_StartAndStopSendTheStateAndASoftStopNeedsItsSwitches()
+        public void StartAndStopSendTheStateAndASoftStopNeedsItsSwitches()
         {
             int mark = S.Cpp.Signals.Length;
             S.Part.Star();
@@ -75,7 +75,7 @@ namespace JALRAVIO.AOIStagePart.Tests
         }
 
         [Fact]
-        public void J3_OfflineRunFeedsCellsUntilStopped()
+        public void OfflineRunFeedsCellsUntilStopped()
         {
             S.CameraShows();
             S.Setting.IsSimulated = true;
@@ -99,7 +99,7 @@ namespace JALRAVIO.AOIStagePart.Tests
         }
 
         [Fact]
-        public void J4_TriggeredCellIsTakenInspectedGradedAndReported()
+        public void TriggeredCellIsTakenInspectedGradedAndReported()
         {
             S.CameraShows(spot: true);
             Station.MakeImage(Station.Root + "Images/cell2.png");
@@ -113,26 +113,26 @@ namespace JALRAVIO.AOIStagePart.Tests
             {
                 int mark = S.Cpp.Signals.Length;
                 S.Part.Star();
-                S.Cpp.Trigger(new Cell { ID = "J4" });
-                Station.WaitDone("J4");
+                S.Cpp.Trigger(new Cell { ID = "triggered" });
+                Station.WaitDone("triggered");
                 string counterId = S.Get<int>("cellId").ToString();
                 string nextId = (int.Parse(counterId) + 1).ToString();
                 S.Cpp.Trigger();
                 S.Cpp.Trigger();
                 Station.WaitDone(nextId);
                 S.Part.Stop();
-                S.Cpp.Trigger(new Cell { ID = "J4late" });
+                S.Cpp.Trigger(new Cell { ID = "lateTrigger" });
 
                 // The pictures alternate: the spot grades a cell as the last quality (Other, 9),
                 // the clean one as A (1); V ≈ 163 is colour 浅 (2). Two cells queued together
                 // without IDs take one counter value each.
                 string[] signals = S.SignalsSince(mark);
-                Assert.Equal(new[] { "State:1", "Data:J4,9,2", "Data:" + counterId + ",1,2", "Data:" + nextId + ",9,2", "State:2" }, signals.Where(a => a != "TOK"));
+                Assert.Equal(new[] { "State:1", "Data:triggered,9,2", "Data:" + counterId + ",1,2", "Data:" + nextId + ",9,2", "State:2" }, signals.Where(a => a != "TOK"));
                 Assert.Equal(3, signals.Count(a => a == "TOK"));
                 Assert.Equal(nextId, result.ID);
                 Assert.Equal("Other", result.QualityName);
                 Station.WaitFor(() => images == 3);
-                Assert.Contains("[信息]接收到TRGJ4late信号，但是程序未运行", Config.Messages.GetMessages());
+                Assert.Contains("[信息]接收到TRGlateTrigger信号，但是程序未运行", Config.Messages.GetMessages());
             }
             finally
             {
@@ -142,18 +142,18 @@ namespace JALRAVIO.AOIStagePart.Tests
         }
 
         [Fact]
-        public void J5_PushedFrameGoesStraightToVisionWhileRunning()
+        public void PushedFrameGoesStraightToVisionWhileRunning()
         {
             S.CameraShows(spot: true);
             int mark = S.Cpp.Signals.Length;
             S.Part.Star();
-            CameraControl.Instance.PushFrame(new Cell { ID = "J5" });
-            Station.WaitDone("J5");
+            CameraControl.Instance.PushFrame(new Cell { ID = "pushed" });
+            Station.WaitDone("pushed");
             S.Part.Stop();
-            CameraControl.Instance.PushFrame(new Cell { ID = "J5late" });
+            CameraControl.Instance.PushFrame(new Cell { ID = "latePush" });
             System.Threading.Thread.Sleep(300);
 
-            Assert.Equal(new[] { "State:1", "Data:J5,9,2", "State:2" }, S.SignalsSince(mark));
+            Assert.Equal(new[] { "State:1", "Data:pushed,9,2", "State:2" }, S.SignalsSince(mark));
         }
 
         [Fact]
@@ -165,19 +165,19 @@ namespace JALRAVIO.AOIStagePart.Tests
         }
 
         [Fact]
-        public void J13_BrokenCellIsMarkedBurstStopsProductionAndIsSavedApart()
+        public void BrokenCellIsMarkedBurstStopsProductionAndIsSavedApart()
         {
             Config.XMLConfig.ReicpeExtendConfigs = new ReicpeExtendConfigs { UseBurstBoard = true };
             S.CameraShows(whiteRow: true);
             int mark = S.Cpp.Signals.Length;
             S.Part.Star();
-            S.Cpp.Trigger(new Cell { ID = "J13" });
-            Station.WaitDone("J13");
+            S.Cpp.Trigger(new Cell { ID = "broken" });
+            Station.WaitDone("broken");
 
-            Assert.Equal(new[] { "State:1", "TOK", "Err", "State:2", "Data:J13,3,1" }, S.SignalsSince(mark));
+            Assert.Equal(new[] { "State:1", "TOK", "Err", "State:2", "Data:broken,3,1" }, S.SignalsSince(mark));
             Assert.False(S.Part.isRun);
             Assert.Contains("[MsgBox][Stop][警报]检测到爆板", Config.Messages.GetMessages());
-            Assert.True(File.Exists(S.ShiftFolder() + "BurstBoard//Image/J13.hobj"));
+            Assert.True(File.Exists(S.ShiftFolder() + "BurstBoard//Image/broken.hobj"));
         }
 
         [Fact]
